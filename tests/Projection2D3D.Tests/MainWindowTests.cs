@@ -39,6 +39,9 @@ namespace Projection2D3D.Tests {
                     CompositionTarget.Rendering -= rendered;
 
                     var overlay = (Canvas)window.FindName("CnvOverlay");
+                    var viewport = (Viewport3D)window.FindName("Viewport");
+                    // Outlines are in the viewport's pixels, so the overlay must lie on it.
+                    Assert.Equal(new Point(0, 0), overlay.TranslatePoint(new Point(0, 0), viewport));
                     Assert.Equal(2, overlay.Children.Count);
                     foreach (Polygon polygon in overlay.Children) {
                         Assert.Equal(Colors.Red, ((SolidColorBrush)polygon.Stroke).Color);
@@ -51,7 +54,7 @@ namespace Projection2D3D.Tests {
                     Assert.False(button.IsEnabled);
                     Assert.Equal("Wireframe incorrect!", textBlock.Text);
                     // (0,0,10) turned 40 degrees about the X axis through (-1,-1,0).
-                    var camera = (PerspectiveCamera)((Viewport3D)window.FindName("Viewport")).Camera;
+                    var camera = (PerspectiveCamera)viewport.Camera;
                     Assert.Equal(0, camera.Position.X, 3);
                     Assert.Equal(-6.662, camera.Position.Y, 3);
                     Assert.Equal(8.303, camera.Position.Z, 3);
