@@ -22,7 +22,6 @@ namespace Projection2D3D {
             CnvOverlay.Children.Clear();
 
             if (model != null) {
-                Matrix3D matrix3D = HelixToolkit.Wpf.Viewport3DHelper.GetTotalTransform(Viewport);
                 var geometry = model.Geometry as MeshGeometry3D;
                 
                 // Reads indices three at a time, one triangle per pass, so the count must be a
