@@ -111,7 +111,7 @@ namespace Projection2D3D {
     public static class Ex {
         public static Vector ToVector(this Point point) => new(point.X, point.Y);
 
-        public static Point ToPoint(this Vector point) => new(point.X, point.Y);
+        public static Point ToPoint(this Vector vector) => new(vector.X, vector.Y);
 
         public static Point ToPoint(this Point3D point3D) => new(point3D.X, point3D.Y);
     }
